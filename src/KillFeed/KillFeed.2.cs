@@ -332,7 +332,8 @@ namespace KillFeed
 	[HarmonyPatch(typeof(Controller), nameof(Controller.OnFallOut))]
 	internal static class FallOutPatch
 	{
-		static void Prefix(Controller __instance)
+		// After the original, since falling out is itself what files the death.
+		static void Postfix(Controller __instance)
 		{
 			// Every matching pending entry is marked, since one character can have more than one
 			// waiting.
