@@ -1,5 +1,6 @@
 // Does BepInEx's part and the stickfight game's part for stickfight.killfeed: loads the plugin, plays
-// two rounds with a handful of kills, steps frames and prints what the overlay shows.
+// two rounds with a handful of kills, steps frames and prints what the overlay shows. Given one
+// argument, it loads the other mods first, as installed plugins, and plays two rounds more with them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -88,10 +89,21 @@ public static class Host
             for (int j = 0; j < text.transform.childCount; j++)
             {
                 var copy = text.transform.GetChild(j).GetComponent<TextMeshProUGUI>();
-                shown.Add($"    pattern {copy.fontSharedMaterial.name}: {Plain(copy.text.Split("<alpha=#00>")[0])}");
+                shown.Add($"    pattern {copy.fontSharedMaterial.name}: {Visible(copy.text)}");
             }
         }
         return shown;
+    }
+
+    /// <summary>The text that alpha tags leave showing: opaque until an alpha tag says otherwise.</summary>
+    static string Visible(string s)
+    {
+        bool shown = true;
+        var visible = "";
+        foreach (var part in System.Text.RegularExpressions.Regex.Split(s, "(<alpha=#..>)"))
+            if (part.StartsWith("<alpha=")) shown = part == "<alpha=#FF>";
+            else if (shown) visible += part;
+        return Plain(visible);
     }
 
     static string Plain(string s) => System.Text.RegularExpressions.Regex.Replace(s, "<[^>]*>", "").Trim();
@@ -108,7 +120,13 @@ static class Program
 
     static void Main(string[] args)
     {
-        Host.Load<KillFeed.Plugin>(KillFeed.Plugin.Guid);
+        if (args.Length == 1)
+        {
+            Host.Load<PaintCan.Plugin>("stickfight.paintcan");
+            Host.Load<EnhancedBots.Plugin>("stickfight.enhancedbots");
+            Host.Load<WeaponFramework.Plugin>("stickfight.weaponframework");
+        }
+        var plugin = Host.Load<KillFeed.Plugin>(KillFeed.Plugin.Guid);
 
         Host.Round("Round 1", "1 Pistol", "2 Sword", "3 Rocket Launcher");
         var p = Enumerable.Range(0, 4).Select(i => Host.Player(i, i * 10f)).ToArray();
@@ -140,5 +158,41 @@ static class Program
         Show("round 2, a third of a second in");
         Host.Frames(300);
         Show("round 2, five seconds later");
+        if (args.Length == 1) WithMods(plugin);
+    }
+
+    static Controller Throw(Controller from, Controller at, int id)
+    {
+        var thrown = new GameObject("Thrown").AddComponent<ThrownWeapon>();
+        (thrown.weaponID, thrown.thrower, thrown.damage) = (id, from, 100f);
+        thrown.transform.position = at.transform.position;
+        return at;
+    }
+
+    static void WithMods(BepInEx.BaseUnityPlugin plugin)
+    {
+        PaintCan.PaintCanApi.Patterns[0] = "Tiger stripes";
+        foreach (var name in new[] { "Fists", "Pistol", "Light Saber", "Rocket Launcher" })
+            WeaponFramework.WeaponRegistry.Weapons.Add(new WeaponFramework.WeaponInfo { Name = name });
+
+        Host.Round("Round 3", "1 Pistol", "2 Sword", "3 Rocket Launcher");
+        var p = Enumerable.Range(0, 4).Select(i => Host.Player(i, i * 10f, ai: i > 1)).ToArray();
+        Host.Hold(p[0], "Pistol", true);
+        p[0].GetComponent<Fighting>().aim = Host.Part(p[1], "Head");
+        Host.Frames(30);
+        p[0].GetComponent<Fighting>().Attack();                       // by the patterned P1
+        EnhancedBots.Stalemate.Conceding.Add(p[3]);
+        p[2].GetComponent<Fighting>().aim = Host.Part(p[3], "Torso");
+        for (int i = 0; i < 10; i++) p[2].GetComponent<Fighting>().Attack(); // the bots' duel, conceded
+        Throw(p[2], p[0], 1);                                         // "2 Sword", ModdedWeaponNames off
+        Host.Frames(30);
+        Show("round 3, with the other mods");
+
+        plugin.Config.Bind("Feed", "ModdedWeaponNames", false, "").Value = true;
+        Host.Round("Round 4", "1 Pistol", "2 Sword", "3 Rocket Launcher");
+        p = Enumerable.Range(0, 4).Select(i => Host.Player(i, i * 10f)).ToArray();
+        Throw(p[2], p[3], 1);                                         // "2 Sword", ModdedWeaponNames on
+        Host.Frames(30);
+        Show("round 4, ModdedWeaponNames on");
     }
 }

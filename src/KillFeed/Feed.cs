@@ -203,10 +203,11 @@ namespace KillFeed
                 if (material == null) continue;
 
                 // Describe reads these statics, so they must be set before the call and reset in
-                // finally even if it throws.
+                // finally even if it throws. The copy starts transparent, so text before the
+                // player's name stays hidden too.
                 overlay = true; only = player;
                 string line;
-                try { line = Describe(p); } finally { overlay = false; only = null; }
+                try { line = "<alpha=#00>" + Describe(p); } finally { overlay = false; only = null; }
 
                 // Parented to head, so it is destroyed with the line and follows its slide and
                 // fade.

@@ -7,7 +7,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>The plugin as BepInEx loads it, once for the run, over a config file with keys it no longer binds.</summary>
+/// <summary>The plugin as BepInEx loads it with the other mods, once for the run, over a config file with keys it no longer binds.</summary>
 static class World
 {
     public const string Cfg = "BepInEx/config/stickfight.killfeed.cfg";
@@ -16,6 +16,9 @@ static class World
     {
         Directory.CreateDirectory("BepInEx/config");
         File.WriteAllText(Cfg, "[Feed]\nEnabled = true\nRetired = 1\n\n[Gone]\nKey = 2\n");
+        Host.Load<PaintCan.Plugin>("stickfight.paintcan");
+        Host.Load<EnhancedBots.Plugin>("stickfight.enhancedbots");
+        Host.Load<WeaponFramework.Plugin>("stickfight.weaponframework");
         Host.Load<Plugin>(Plugin.Guid);
     }
 
