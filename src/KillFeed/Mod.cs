@@ -805,11 +805,11 @@ namespace KillFeed
         {
             foreach (var grasp in self.grasps)
             {
-                if (grasp != null)
+                if (grasp?.grabbed is Creature)
                 {
                     // Every creature held when the vulture leaves through the sky gate is reported
-                    // as stolen without a dead check; a grasp holding a non-creature passes null,
-                    // which TryAddKillFeedEntry does not handle.
+                    // as stolen without a dead check; a grasp holding a non-creature is skipped,
+                    // since TryAddKillFeedEntry needs a receiver.
                     TryAddKillFeedEntry(grasp.grabbed as Creature, KillType.Stolen, self);
                 }
             }
