@@ -21,7 +21,7 @@ public static class Host
     {
         Game = new GameObject("RainWorld").AddComponent<RainWorld>();
         RWCustom.Custom.rainWorld = Game;
-        Game.processManager = new ProcessManager(Game);
+        Game.processManager = new ProcessManager();
         var plugin = new GameObject(KillFeedPlugin.GUID).AddComponent<KillFeedPlugin>();
         Chainloader.PluginInfos[KillFeedPlugin.GUID] = new PluginInfo { Instance = plugin };
         Game.OnModsInit();

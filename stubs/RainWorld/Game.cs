@@ -33,9 +33,7 @@ public class GameOptions
 
 public class ProcessManager
 {
-    public RainWorld rainWorld;
     public MainLoopProcess currentMainLoop;
-    public ProcessManager(RainWorld rainWorld) { this.rainWorld = rainWorld; }
 }
 
 public class MainLoopProcess

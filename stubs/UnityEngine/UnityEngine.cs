@@ -34,7 +34,6 @@ namespace UnityEngine
                 GameObject.roots.Remove(go);
                 foreach (var c in go.components) c.destroyed = true;
             }
-            else if (o is Component c) c.gameObject.components.Remove(c);
             o.destroyed = true;
         }
 

@@ -90,6 +90,9 @@ public class KillTests
         var far = new[] { World.Lizard(0f, elsewhere), World.Lizard(0f, elsewhere) };
         Hit(spear, far[0]);
         Hit(spear, far[0]);
+        var thrownFromElsewhere = World.Item<Spear>(Host.Creature<Player>(CreatureTemplate.Type.Slugcat, 0f, 0f, elsewhere));
+        thrownFromElsewhere.spearDamage = 2f;
+        Hit(thrownFromElsewhere, World.Lizard(40f));
         Assert.Empty(World.Kills());
         Options.trackAllLoaded.Value = true;
         Hit(spear, far[1]);
