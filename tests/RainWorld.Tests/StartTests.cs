@@ -34,7 +34,8 @@ public class StartTests
         Assert.Equal((Options.rowDisplayTime, (byte)1), (field.cfgEntry, field.decimalNum));
         var labels = items.OfType<OpLabel>().ToArray();
         Assert.Equal(new[] { "Track Player Receive Kill", "Track Player Send to Kill", "Track Creatures Kill Amongst Themselves", "Track All Rooms", "Kill Feed Row Display Time (Seconds)" }, labels.Select(l => l.text));
-        Assert.Equal((130f, Options.rowDisplayTime.info.description), (labels[4].pos.x, labels[4].description));
-        Assert.All(items, i => Assert.Equal(i.description, (i as OpCheckBox)?.cfgEntry.info.description ?? (i as OpUpdown)?.cfgEntry.info.description ?? i.description));
+        Assert.Equal(130f, labels[4].pos.x);
+        var infos = new[] { Options.trackPlayerReceive.info, Options.trackPlayerSend.info, Options.trackCreatureToCreature.info, Options.trackAllLoaded.info, Options.rowDisplayTime.info };
+        Assert.Equal(infos.SelectMany(c => new[] { c.description, c.description }), items.Select(i => i.description));
     }
 }
