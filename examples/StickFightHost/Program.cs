@@ -141,11 +141,7 @@ static class Program
 
         Host.Round("Round 2", "1 Pistol", "2 Sword", "3 Rocket Launcher");
         p = Enumerable.Range(0, 4).Select(i => Host.Player(i, i * 10f)).ToArray();
-        var sword = new GameObject("Sword").AddComponent<ThrownWeapon>();
-        sword.weaponID = 1;
-        sword.thrower = p[1];
-        sword.damage = 100f;
-        sword.transform.position = p[0].transform.position;          // thrown, lands on P1 next frame
+        Throw(p[1], p[0], 1);                                         // "2 Sword", lands on P1 next frame
         Host.Hold(p[2], "Rocket Launcher", true);
         var rocket = new GameObject("Rocket");
         rocket.AddComponent<TeamHolder>().team = 2;
@@ -161,12 +157,12 @@ static class Program
         if (args.Length == 1) WithMods(plugin);
     }
 
-    static Controller Throw(Controller from, Controller at, int id)
+    /// <summary>A weapon from the list, thrown so that it lands on <paramref name="at"/> in the next frame.</summary>
+    static void Throw(Controller from, Controller at, int id)
     {
         var thrown = new GameObject("Thrown").AddComponent<ThrownWeapon>();
         (thrown.weaponID, thrown.thrower, thrown.damage) = (id, from, 100f);
         thrown.transform.position = at.transform.position;
-        return at;
     }
 
     static void WithMods(BepInEx.BaseUnityPlugin plugin)
