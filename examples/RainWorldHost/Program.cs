@@ -105,8 +105,8 @@ static class Program
 
         var vulture = Host.Creature<Vulture>(CreatureTemplate.Type.Vulture, 0f, 100f);
         vulture.grasps[0] = new Creature.Grasp(slugcat);
-        vulture.grasps[1] = new Creature.Grasp(Host.Item<Spear>(AbstractPhysicalObject.AbstractObjectType.Spear, 0f));
-        vulture.AccessSkyGate(new WorldCoordinate(0), new WorldCoordinate(1));   // leaves by the sky, with the body and a spear
+        vulture.grasps[1] = new Creature.Grasp(Host.Creature<Player>(CreatureTemplate.Type.Slugcat, 20f));
+        vulture.AccessSkyGate(new WorldCoordinate(0), new WorldCoordinate(1));   // leaves by the sky, with the body (no new kill) and a live slugcat
 
         Host.Updates(2);
         Show("three kills, just after");

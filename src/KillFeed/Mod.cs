@@ -805,11 +805,11 @@ namespace KillFeed
         {
             foreach (var grasp in self.grasps)
             {
-                if (grasp?.grabbed is Creature)
+                if (grasp?.grabbed is Creature && !(grasp.grabbed as Creature).dead)
                 {
-                    // Every creature held when the vulture leaves through the sky gate is reported
-                    // as stolen without a dead check; a grasp holding a non-creature is skipped,
-                    // since TryAddKillFeedEntry needs a receiver.
+                    // Every living creature held when the vulture leaves through the sky gate is
+                    // reported as stolen; a body was reported when it died, and a grasp holding a
+                    // non-creature is skipped, since TryAddKillFeedEntry needs a receiver.
                     TryAddKillFeedEntry(grasp.grabbed as Creature, KillType.Stolen, self);
                 }
             }

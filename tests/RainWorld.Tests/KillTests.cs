@@ -49,10 +49,10 @@ public class KillTests
         biter.abstractCreature.stuckObjects.Add(p.abstractCreature.stuckObjects[0]);
         biter.abstractCreature.IsEnteringDen(new WorldCoordinate(2));
         var vulture = Host.Creature<Vulture>(CreatureTemplate.Type.Vulture, 0f, 100f);
-        vulture.grasps[0] = new Creature.Grasp(Host.Item<Weapon>(AbstractPhysicalObject.AbstractObjectType.Rock, 0f));
-        vulture.grasps[1] = new Creature.Grasp(p);
+        var live = Host.Creature<Player>(CreatureTemplate.Type.Slugcat, 5f);
+        vulture.grasps = new[] { new Creature.Grasp(Host.Item<Weapon>(AbstractPhysicalObject.AbstractObjectType.Rock, 0f)), new Creature.Grasp(p), new Creature.Grasp(live) };
         vulture.AccessSkyGate(new WorldCoordinate(0), new WorldCoordinate(1));
-        Assert.Equal(new[] { ((Creature)p, (Creature)biter, (PhysicalObject)null, KillType.Stolen), (p, vulture, null, KillType.Stolen) }, World.Kills());
+        Assert.Equal(new[] { ((Creature)p, (Creature)biter, (PhysicalObject)null, KillType.Stolen), (live, vulture, null, KillType.Stolen) }, World.Kills());
     }
 
     [Fact]
