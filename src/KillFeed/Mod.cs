@@ -805,12 +805,12 @@ namespace KillFeed
         {
             foreach (var grasp in self.grasps)
             {
-                if (grasp?.grabbed is Creature && !(grasp.grabbed as Creature).dead)
+                if (grasp?.grabbed is Creature creature && !creature.dead)
                 {
                     // Every living creature held when the vulture leaves through the sky gate is
                     // reported as stolen; a body was reported when it died, and a grasp holding a
                     // non-creature is skipped, since TryAddKillFeedEntry needs a receiver.
-                    TryAddKillFeedEntry(grasp.grabbed as Creature, KillType.Stolen, self);
+                    TryAddKillFeedEntry(creature, KillType.Stolen, self);
                 }
             }
 
