@@ -125,7 +125,7 @@ namespace KillFeed
         }
 
         // The win counter's per-player texts.
-        static readonly System.Reflection.FieldInfo winTexts = AccessTools.Field(typeof(WinCounterUI), "mPlayerWinTexts");
+        static readonly FieldInfo winTexts = AccessTools.Field(typeof(WinCounterUI), "mPlayerWinTexts");
 
         WinCounterUI counter;
         TextMeshProUGUI[] counterTexts;
@@ -143,9 +143,8 @@ namespace KillFeed
             }
             if (counter == null) return false;
             // The counter is up when its second text is active.
-            var texts = counterTexts;
             // Only index 1 is checked, and arrays with fewer than two texts count as not showing.
-            return texts != null && texts.Length > 1 && texts[1] != null && texts[1].gameObject.activeInHierarchy;
+            return counterTexts != null && counterTexts.Length > 1 && counterTexts[1] != null && counterTexts[1].gameObject.activeInHierarchy;
         }
 
         static string Name(Controller c)
@@ -199,7 +198,7 @@ namespace KillFeed
                 var player = who[i];
                 if (player == null || (i == 1 && player == p.Killer)) continue; // a self kill has one pattern
                 // Returns null when PaintCan is not loaded, so no copy is made at all.
-                var material = PatternedText(player, ((TMP_Text)head).fontSharedMaterial);
+                var material = PatternedText(player, head.fontSharedMaterial);
                 if (material == null) continue;
 
                 // Describe reads these statics, so they must be set before the call and reset in
@@ -211,13 +210,13 @@ namespace KillFeed
 
                 // Parented to head, so it is destroyed with the line and follows its slide and
                 // fade.
-                var copy = Ui.Text(((TMP_Text)head).rectTransform, "Pattern", line, ((TMP_Text)head).fontSize, Color.white, ((TMP_Text)head).alignment);
-                Ui.Fill(((TMP_Text)copy).rectTransform, 0);
-                ((TMP_Text)copy).margin = ((TMP_Text)head).margin;
-                ((TMP_Text)copy).alignment = ((TMP_Text)head).alignment;
-                ((TMP_Text)copy).fontSharedMaterial = material;
+                var copy = Ui.Text(head.rectTransform, "Pattern", line, head.fontSize, Color.white, head.alignment);
+                Ui.Fill(copy.rectTransform, 0);
+                copy.margin = head.margin;
+                copy.alignment = head.alignment;
+                copy.fontSharedMaterial = material;
                 copy.color = Color.white; // keep the material's texture colours
-                ((TMP_Text)copy).ForceMeshUpdate();
+                copy.ForceMeshUpdate();
             }
         }
 
@@ -323,7 +322,7 @@ namespace KillFeed
                 edge = Ui.Box(rt, "Accent", Ui.PlayerColor(owner), Vector2.zero, new Vector2(4f, 28f), false).rectTransform;
                 edge.anchorMin = edge.anchorMax = new Vector2(1f, 0.5f);
                 edge.pivot = new Vector2(1f, 0.5f);
-                edge.anchoredPosition = new Vector2(0f, 0f);
+                edge.anchoredPosition = Vector2.zero;
                 // Zero height at first; LateUpdate grows it from 0.08 s to 0.28 s of age.
                 edge.localScale = new Vector3(1f, 0f, 1f);
             }
@@ -334,8 +333,7 @@ namespace KillFeed
 
         void Build()
         {
-            // The 6 passed here presumably sets draw order among the overlay canvases, though that
-            // depends on Ui.MakeCanvas.
+            // Drawn in order 6 among the overlay canvases.
             canvas = Ui.MakeCanvas("KillFeedCanvas", 6);
             // Top-right.
             root = Ui.Rect(canvas.transform, "Root");
