@@ -142,7 +142,7 @@ namespace KillFeed
 				// never searched for again.
 				lookedForFramework = true;
 				// By GUID, not a hard reference, so the framework stays optional.
-				if (BepInEx.Bootstrap.Chainloader.PluginInfos.TryGetValue("stickfight.weaponframework", out var info) && info.Instance != null)
+				if (Chainloader.PluginInfos.TryGetValue("stickfight.weaponframework", out var info) && info.Instance != null)
 				{
 					Type registry = info.Instance.GetType().Assembly.GetType("WeaponFramework.WeaponRegistry");
 					byIndex = registry?.GetMethod("GetByIndex", new[] { typeof(int) });

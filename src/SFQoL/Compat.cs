@@ -26,9 +26,9 @@ namespace SFQoL
 		private static readonly byte[] PickType = new byte[] { 9, 46, 51, 57, 49, 8, 53, 47, 52, 62, 41, 116, 25, 59, 40, 62, 10, 51, 57, 49 };
 
 		private static bool searched;
-		private static System.Reflection.FieldInfo modeActive;
-		private static System.Reflection.PropertyInfo modeArmed;
-		private static System.Reflection.FieldInfo cardPicking;
+		private static FieldInfo modeActive;
+		private static PropertyInfo modeArmed;
+		private static FieldInfo cardPicking;
 		private static bool cardSearched;
 
 		private static string Name(byte[] b)
@@ -44,9 +44,8 @@ namespace SFQoL
 			// absent.
 			if (!Chainloader.PluginInfos.TryGetValue(Name(OtherMod), out PluginInfo other) || other.Instance == null)
 				return null;
-			Type type = other.Instance.GetType().Assembly.GetType(Name(name), false);
 			// Assembly loaded but this type not there yet: only the search limit settles it.
-			return type;
+			return other.Instance.GetType().Assembly.GetType(Name(name), false);
 		}
 
 		private static void Find()
