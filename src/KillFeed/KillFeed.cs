@@ -23,10 +23,9 @@ namespace KillFeed
         {
             this.container = container;
 
-            var debugWindow = hud.rainWorld.options.ScreenSize;
             // Starts at the screen's top-right corner, and rows are laid out leftward and downward
             // from here.
-            pos = new Vector2(debugWindow.x, debugWindow.y);
+            pos = hud.rainWorld.options.ScreenSize;
         }
 
         public override void Update()
@@ -158,7 +157,7 @@ namespace KillFeed
                     case KillType.Fell:
                         break;
                     case KillType.Stolen:
-                        return new Color(1f, 1f, 1f);
+                        return Color.white;
                     case KillType.Bleed:
                         return new Color(0.8f, 0.1f, 0);
                 }
@@ -256,7 +255,7 @@ namespace KillFeed
 
                 // Alpha is 1 while displayTime is positive and falls to 0 at -ROW_FADE_TIME; at
                 // displayTime -10 with ROW_FADE_TIME 20 it is 0.5.
-                float fade = 1 - (float)Mathf.Min(0, displayTime - timeStacker) / -ROW_FADE_TIME;
+                float fade = 1 - Mathf.Min(0, displayTime - timeStacker) / -ROW_FADE_TIME;
                 float width = 0f;
 
                 // Starts from the last appended victim, so the newest victim sits rightmost; the
@@ -269,12 +268,12 @@ namespace KillFeed
 
                 for (int i = killedCreatureSymbols.Count - 2; i >= 0; i--)
                 {
-                    var currChar = killedCreatureSymbols[i];
+                    var currCreature = killedCreatureSymbols[i];
 
 
                     // Victims the result screen would collapse overlap with a 5 unit step instead
                     // of full width plus an 8 unit gap.
-                    if (Menu.PlayerResultBox.CollapseCreatureSymbols(prevCreature.iconData, currChar.iconData))
+                    if (Menu.PlayerResultBox.CollapseCreatureSymbols(prevCreature.iconData, currCreature.iconData))
                     {
                         pos.x -= 5f;
                         width += 5f;
@@ -283,11 +282,11 @@ namespace KillFeed
                     {
                         // Centre to centre step: half of each icon plus an 8 unit gap, e.g. widths
                         // 20 and 30 give 33.
-                        float shift = (prevCreature.graphWidth + currChar.graphWidth) / 2f + 8f;
+                        float shift = (prevCreature.graphWidth + currCreature.graphWidth) / 2f + 8f;
                         pos.x -= shift;
                         width += shift;
                     }
-                    prevCreature = currChar;
+                    prevCreature = currCreature;
                     prevCreature.myColor.a = fade;
                     prevCreature.Draw(timeStacker, pos);
                 }
@@ -327,8 +326,7 @@ namespace KillFeed
                 bgSprite.width = width + 16f;
                 bgSprite.height = 26f;
                 bgSprite.anchorX = 1f;
-                Color color = new Color(0, 0, 0, fade * 0.75f);
-                bgSprite.color = color;
+                bgSprite.color = new Color(0, 0, 0, fade * 0.75f);
             }
 
             public void RemoveSprites()

@@ -68,11 +68,11 @@ namespace KillFeed
 
             position.y -= 40f;
             // The last argument sets one decimal place, so the field steps in tenths of a second.
-            OpUpdown rowDisplayTimeCheckBox = new OpUpdown(rowDisplayTime, position, 70f, 1);
-            rowDisplayTimeCheckBox.description = rowDisplayTime.info.description;
+            OpUpdown rowDisplayTimeUpdown = new OpUpdown(rowDisplayTime, position, 70f, 1);
+            rowDisplayTimeUpdown.description = rowDisplayTime.info.description;
             // Offset 80 instead of 30 clears the 70-wide number field.
             OpLabel rowDisplayTimeText = new OpLabel(position.x + 80, position.y + 3, rowDisplayTime.info.Tags[0] as string, false) { description = rowDisplayTime.info.description };
-            Tabs[0].AddItems(new UIelement[] { rowDisplayTimeCheckBox, rowDisplayTimeText });
+            Tabs[0].AddItems(new UIelement[] { rowDisplayTimeUpdown, rowDisplayTimeText });
         }
     }
 }
