@@ -64,7 +64,7 @@ namespace KillFeed
 
             // Registers the options screen under this mod id; the trackAll and track flags it
             // exposes are read on every kill.
-            MachineConnector.SetRegisteredOI("dranoria.killfeed", Options.instance); // Registering the options interface
+            MachineConnector.SetRegisteredOI(KillFeedPlugin.GUID, Options.instance); // Registering the options interface
         }
 
         private static void Creature_Die_HK(On.Creature.orig_Die orig, Creature self)
@@ -753,24 +753,21 @@ namespace KillFeed
         {
             // Records whether each creature stuck to this one was dead before it enters the den,
             // so that only deaths caused by entering are reported.
-            Dictionary<Creature, bool> isGraspedDeadCreatureWasDead = new Dictionary<Creature, bool>();
+            Dictionary<Creature, bool> graspedCreatureWasDead = new Dictionary<Creature, bool>();
 
             foreach (AbstractPhysicalObject.AbstractObjectStick stick in self.stuckObjects)
             {
                 Creature stuckCreature = stick.B.realizedObject as Creature;
 
-                bool isCreature = stuckCreature != null;
-                if (isCreature)
+                if (stuckCreature != null)
                 {
-                    // isCreature is always true at this point.
-                    bool grabbedCreatureWasDead = isCreature && stuckCreature.dead;
-                    isGraspedDeadCreatureWasDead[stuckCreature] = grabbedCreatureWasDead;
+                    graspedCreatureWasDead[stuckCreature] = stuckCreature.dead;
                 }
             }
 
             orig.Invoke(self, den);
 
-            foreach (var graspedCreature in isGraspedDeadCreatureWasDead)
+            foreach (var graspedCreature in graspedCreatureWasDead)
             {
                 Creature creature = graspedCreature.Key;
                 if (!graspedCreature.Value && creature.dead) // If the creature wasn't dead before and is dead now!
