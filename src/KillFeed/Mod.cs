@@ -208,8 +208,7 @@ namespace KillFeed
 
         private static void Explosion_Update_MB(ILContext il)
         {
-            var vars = il.Body.Variables;
-            var creatureVariableIndex = vars.Count;
+            var creatureVariableIndex = il.Body.Variables.Count;
             var creatureVariableDefinition = new VariableDefinition(il.Module.ImportReference(typeof(Creature)));
             il.Body.Variables.Add(creatureVariableDefinition);
 
@@ -435,8 +434,7 @@ namespace KillFeed
 
         private static void ElectricDeath_Update_MB(ILContext il)
         {
-            var vars = il.Body.Variables;
-            var creatureVariableIndex = vars.Count;
+            var creatureVariableIndex = il.Body.Variables.Count;
             var creatureVariableDefinition = new VariableDefinition(il.Module.ImportReference(typeof(Creature)));
             il.Body.Variables.Add(creatureVariableDefinition);
 
@@ -504,8 +502,7 @@ namespace KillFeed
 
         private static void UnderwaterShock_Update_MB(ILContext il)
         {
-            var vars = il.Body.Variables;
-            var creatureVariableIndex = vars.Count;
+            var creatureVariableIndex = il.Body.Variables.Count;
             var creatureVariableDefinition = new VariableDefinition(il.Module.ImportReference(typeof(Creature)));
             il.Body.Variables.Add(creatureVariableDefinition);
 
